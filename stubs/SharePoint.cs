@@ -11,8 +11,8 @@ namespace Microsoft.SharePoint.Administration
     [Serializable]
     public class SPFarm
     {
-        public Hashtable Properties = new Hashtable();
-        public List<string> Servers = new List<string> { Environment.MachineName };
+        public Hashtable Properties { get; } = new Hashtable();
+        public List<string> Servers { get; } = new List<string> { Environment.MachineName };
 
         // The configuration database: one file, shared by the feature host and the web server.
         private static string FilePath
