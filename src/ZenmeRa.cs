@@ -200,8 +200,7 @@ namespace ZenmeRa.Features.ZenmeRa
             {
                 using (new SPMonitoredScope("[HKB] Global config installation"))
                 {
-                    var globalConfig = HKBGlobalConfig.Local;
-                    globalConfig.UpdateConfig();
+                    HKBGlobalConfig.Local.UpdateConfig();
 
                     var oldVersion = SPFarm.Local.GetProperty<Version>("HarePointKnowledgeBaseVersion");
                     
